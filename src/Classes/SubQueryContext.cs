@@ -1,0 +1,9 @@
+namespace DynamicLambda.Classes
+{
+    /// <summary>
+    /// Empty type with no members.
+    /// </summary>
+    public class SubQueryContext
+    {
+    }
+}
