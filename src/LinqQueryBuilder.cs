@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using DynamicLambda.Classes;
 using LinqKit;
+using LinqKit.Core;
 
 #region Linq Query Builder extension
 
@@ -158,7 +159,7 @@ namespace DynamicLambda
             if (groupingContextList != null && groupingContextList.Count > 0)
             {
                 var constant = Expression.Constant(source);
-                PropertyInfo property = typeof(T).GetProperty("Person");
+                PropertyInfo property = typeof(T).GetProperty(groupingContextList[0].field);
 
                 var paramterExpr = Expression.Parameter(typeof(T), "m");
                 var memberExpression = Expression.Property(paramterExpr, property);
@@ -171,7 +172,7 @@ namespace DynamicLambda
                     source.Expression, Expression.Quote(selector)
                  );
 
-                var results = source.Provider.CreateQuery<IGrouping<Object, T>>(methodCall);
+                var results = source.Provider.CreateQuery<IGrouping<int, T>>(methodCall);
                 source = results.SelectMany(grp => grp.Skip(1));
 
             }
@@ -513,7 +514,7 @@ namespace DynamicLambda
                     // Only strings are given a Contains test; for other types result stays null.
                     if (property.PropertyType == typeof(String))
                         result = Expression.AndAlso(
-                            Expression.Or(
+                            Expression.AndAlso(
                                 Expression.Not(Expression.Equal(memberExpression, Expression.Constant(string.Empty))),
                                 Expression.Not(Expression.Equal(memberExpression, Expression.Constant(null))))
                                 , Expression.Call(memberExpression, containsMethodInfo, constant));
@@ -536,7 +537,7 @@ namespace DynamicLambda
         #region Work In Progress
 
         /// <summary>
-        /// Builds a GroupBy call but returns null; the result is not usable.
+        /// Groups the query by the named column; TValue must match the column's type.
         /// </summary>
         public static IQueryable<IGrouping<TValue, TResult>> addGroupBy<TValue, TResult>(this IQueryable<TResult> query, string columnName)
         {
@@ -556,7 +557,7 @@ namespace DynamicLambda
             var _paramType = new Type[] { typeof(TResult), typeof(TValue) };
             var _queryExpression = Expression.Call(typeof(Queryable), "GroupBy", _paramType, query.Expression, groupByExpression);
 
-            return null;
+            return provider.CreateQuery<IGrouping<TValue, TResult>>(_queryExpression);
         }
         /// <summary>
         /// Returns the key selector m =&gt; m.column; TColumn must match the property type exactly.

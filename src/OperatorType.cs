@@ -13,6 +13,9 @@ namespace DynamicLambda
         NotEqual,
         StartsWith,
         EndsWith,
-        Contains
+        Contains,
+        NotStartsWith,
+        NotEndsWith,
+        NotContains
     }
 }

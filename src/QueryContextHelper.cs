@@ -10,6 +10,8 @@ using System.Linq.Expressions;
 
 using LinqKit;
 
+using LinqKit.Core;
+
 using DynamicLambda.Classes;
 
 namespace DynamicLambda
@@ -115,7 +117,7 @@ namespace DynamicLambda
             var lt = new ListDataType<int>
             {
                 List = resultSet.ToList(),
-                Page = queryContext.Paging != null ? queryContext.Paging.pageSize : 0,
+                Page = queryContext.Paging != null ? queryContext.Paging.requestedPage : 0,
                 Rows = resultSet.Count(),
                 Total = total
             };
