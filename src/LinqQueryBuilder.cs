@@ -163,17 +163,17 @@ namespace DynamicLambda
 
                 var paramterExpr = Expression.Parameter(typeof(T), "m");
                 var memberExpression = Expression.Property(paramterExpr, property);
-                Expression<Func<T, int>> selector = Expression.Lambda<Func<T, int>>(memberExpression, paramterExpr);
+                Expression<Func<T, object>> selector = Expression.Lambda<Func<T, object>>(Expression.Convert(memberExpression, typeof(object)), paramterExpr);
 
                 var lambda = Expression.Lambda(memberExpression, paramterExpr);
 
                 var methodCall = Expression.Call(typeof(Queryable), "GroupBy",
-                    new Type[] { source.ElementType, property.PropertyType },
+                    new Type[] { source.ElementType, typeof(object) },
                     source.Expression, Expression.Quote(selector)
                  );
 
-                var results = source.Provider.CreateQuery<IGrouping<int, T>>(methodCall);
-                source = results.SelectMany(grp => grp.Skip(1));
+                var results = source.Provider.CreateQuery<IGrouping<object, T>>(methodCall);
+                source = results.SelectMany(grp => grp);
 
             }
 
@@ -422,7 +422,8 @@ namespace DynamicLambda
         /// <summary>
         /// Turns one condition into m =&gt; m.field op value. Non-string properties get the text
         /// parsed with the type's TryParse(string, out T); nullable types use the underlying type.
-        /// Text that fails to parse becomes a null constant of the property type.
+        /// Text that fails to parse becomes a null constant of the property type, or what TryParse
+        /// left in its out value (the default) for a non-nullable type.
         /// </summary>
         public static Expression<Func<T, bool>> MakeFilter<T>(CriteriaContext cc)
         {
@@ -443,14 +444,14 @@ namespace DynamicLambda
 
                 if (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                 {
-                    // The & suffix names the by-reference type the out parameter of TryParse
+                    // MakeByRefType gives the by-reference type the out parameter of TryParse
                     // needs.
-                    parseParamTypes = new[] { typeof(string), Type.GetType(Nullable.GetUnderlyingType(property.PropertyType).FullName + "&") };
+                    parseParamTypes = new[] { typeof(string), Nullable.GetUnderlyingType(property.PropertyType).MakeByRefType() };
                     somethingParse = Nullable.GetUnderlyingType(property.PropertyType).GetMethod("TryParse", parseParamTypes);
                 }
                 else
                 {
-                    parseParamTypes = new[] { typeof(string), Type.GetType(property.PropertyType.FullName + "&") };
+                    parseParamTypes = new[] { typeof(string), property.PropertyType.MakeByRefType() };
                     somethingParse = property.PropertyType.GetMethod("TryParse", parseParamTypes);
                 }
 
@@ -467,7 +468,7 @@ namespace DynamicLambda
                         constant = Expression.Constant(parseParameters[1], property.PropertyType);
                     }
                     else
-                        constant = Expression.Constant(null, property.PropertyType);
+                        constant = Expression.Constant(Nullable.GetUnderlyingType(property.PropertyType) != null ? null : parseParameters[1], property.PropertyType);
                 }
             }
 
@@ -511,13 +512,15 @@ namespace DynamicLambda
                     result = Expression.Not(Expression.Call(memberExpression, endMethodInfo, constant));
                     break;
                 case @"Contains":
-                    // Only strings are given a Contains test; for other types result stays null.
+                    // Only strings are given a Contains test; other types fall back to equality.
                     if (property.PropertyType == typeof(String))
                         result = Expression.AndAlso(
                             Expression.AndAlso(
                                 Expression.Not(Expression.Equal(memberExpression, Expression.Constant(string.Empty))),
                                 Expression.Not(Expression.Equal(memberExpression, Expression.Constant(null))))
                                 , Expression.Call(memberExpression, containsMethodInfo, constant));
+                    else
+                        result = Expression.Equal(memberExpression, constant);
                     break;
                 case @"NotContains":
                     result = Expression.Not(Expression.Call(memberExpression, containsMethodInfo, constant));

@@ -24,7 +24,7 @@ namespace DynamicLambda.Tests
         };
 
         [Fact]
-        public void ApplyFilter_ParsesTextToIntNullableIntAndDateTime()
+        public void ApplyFilter_ParsesTextWithEachTypesTryParse()
         {
             var result = Rows().ApplyFilter(new List<CriteriaContext>
             {
@@ -34,6 +34,7 @@ namespace DynamicLambda.Tests
             });
 
             Assert.Equal(new[] { "Alex", "Dan" }, Names(result));
+            Assert.Equal(new[] { "Anna", "Dan", "Eve" }, Names(Rows().ApplyFilter(new List<CriteriaContext> { new CriteriaContext("Rank", OperatorType.Equals, "3") })));
         }
 
         [Fact]
@@ -46,10 +47,11 @@ namespace DynamicLambda.Tests
             });
 
             Assert.Equal(new[] { "Cara", "Eve" }, Names(result));
+            Assert.Empty(Rows().ApplyFilter(new List<CriteriaContext> { new CriteriaContext("Age", OperatorType.Equals, "none") }));
         }
 
         [Fact]
-        public void ApplyFilter_NotOperatorsExcludeTheirTwinsAndContainsSkipsNull()
+        public void ApplyFilter_NotOperatorsExcludeTheirTwinsAndContainsSkipsNullAndComparesOtherTypes()
         {
             var all = Names(Rows());
             foreach (var (positive, negative, value) in new[]
@@ -68,6 +70,7 @@ namespace DynamicLambda.Tests
             withNull.Add(new Row { Name = null, Age = 50 });
             var contains = withNull.AsQueryable().ApplyFilter(new List<CriteriaContext> { new CriteriaContext("Name", OperatorType.Contains, "a") });
             Assert.Equal(new[] { "Anna", "Cara", "Dan" }, Names(contains));
+            Assert.Equal(new[] { "Anna", "Dan" }, Names(Rows().ApplyFilter(new List<CriteriaContext> { new CriteriaContext("Age", OperatorType.Contains, "30") })));
         }
 
         [Fact]
@@ -156,11 +159,11 @@ namespace DynamicLambda.Tests
         }
 
         [Fact]
-        public void ApplyGroupBy_ReturnsRowsPastTheFirstOfEachGroup()
+        public void ApplyGroupBy_ReturnsEveryRowGroupedByAKeyOfAnyType()
         {
-            var result = Rows().ApplyGroupBy(new List<GroupingContext> { new GroupingContext("Age") });
+            var result = Rows().ApplyGroupBy(new List<GroupingContext> { new GroupingContext("Score") });
 
-            Assert.Equal(new[] { "Dan" }, Names(result));
+            Assert.Equal(new[] { "Anna", "Bob", "Cara", "Eve", "Alex", "Dan" }, Names(result));
         }
 
         [Fact]

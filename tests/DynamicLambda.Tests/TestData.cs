@@ -10,6 +10,18 @@ namespace DynamicLambda.Tests
         public int Age { get; set; }
         public int? Score { get; set; }
         public DateTime Born { get; set; }
+        public Level Rank => new Level(Age / 10);
+    }
+
+    // A value type of the calling assembly, parsed by its own TryParse.
+    public readonly record struct Level(int Value)
+    {
+        public static bool TryParse(string text, out Level level)
+        {
+            var parsed = int.TryParse(text, out var value);
+            level = new Level(value);
+            return parsed;
+        }
     }
 
     static class TestData
