@@ -172,7 +172,7 @@ namespace DynamicLambda
                     source.Expression, Expression.Quote(selector)
                  );
 
-                var results = source.Provider.CreateQuery<IGrouping<object, T>>(methodCall);
+                var results = source.Provider.CreateQuery<IGrouping<Object, T>>(methodCall);
                 source = results.SelectMany(grp => grp);
 
             }
