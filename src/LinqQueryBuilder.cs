@@ -97,18 +97,18 @@ namespace DynamicLambda
         /// methodCall is not read; Where is always applied. A null or empty set list returns the
         /// source unchanged.
         /// </summary>
-        public static IQueryable<T> ApplyFilter<T>(this IQueryable<T> source, string methodCall, IList<CriteriaSetContext> contextsriteriaSetContext, Func<CriteriaContext, Expression<Func<T, bool>>> fn)
+        public static IQueryable<T> ApplyFilter<T>(this IQueryable<T> source, string methodCall, IList<CriteriaSetContext> criteriaSetContextList, Func<CriteriaContext, Expression<Func<T, bool>>> fn)
         {
             var type = typeof(T);
 
             if (source == null)
                 throw new ArgumentNullException(nameof(source));
 
-            if (contextsriteriaSetContext != null && contextsriteriaSetContext.Count > 0)
+            if (criteriaSetContextList != null && criteriaSetContextList.Count > 0)
             {
                 ParameterExpression param;
                 Expression<Func<T, bool>> baseExpression;
-                CreateFilterParameters(contextsriteriaSetContext, type, out param, out baseExpression, fn);
+                CreateFilterParameters(criteriaSetContextList, type, out param, out baseExpression, fn);
                 var lambda = Expression.Lambda(baseExpression, param);
                 // AsExpandable lets LinqKit inline the Invoke nodes that And and Or leave in the
                 // predicate, which many providers cannot translate.
@@ -439,7 +439,7 @@ namespace DynamicLambda
 
             if (property.PropertyType != typeof (string))
             {
-                MethodInfo somethingParse = null;
+                MethodInfo tryParseMethod = null;
                 Type[] parseParamTypes = null;
 
                 if (property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
@@ -447,21 +447,21 @@ namespace DynamicLambda
                     // MakeByRefType gives the by-reference type the out parameter of TryParse
                     // needs.
                     parseParamTypes = new[] { typeof(string), Nullable.GetUnderlyingType(property.PropertyType).MakeByRefType() };
-                    somethingParse = Nullable.GetUnderlyingType(property.PropertyType).GetMethod("TryParse", parseParamTypes);
+                    tryParseMethod = Nullable.GetUnderlyingType(property.PropertyType).GetMethod("TryParse", parseParamTypes);
                 }
                 else
                 {
                     parseParamTypes = new[] { typeof(string), property.PropertyType.MakeByRefType() };
-                    somethingParse = property.PropertyType.GetMethod("TryParse", parseParamTypes);
+                    tryParseMethod = property.PropertyType.GetMethod("TryParse", parseParamTypes);
                 }
 
-                if (somethingParse != null)
+                if (tryParseMethod != null)
                 {
 
                     // Invoke writes the out value back into the second slot of this array.
                     object[] parseParameters = new object[] { value, null };
 
-                    if ((bool)somethingParse.Invoke(null, parseParameters)) // Succesfully Invoked
+                    if ((bool)tryParseMethod.Invoke(null, parseParameters)) // Succesfully Invoked
                     {
                         // Typed to the property type so a nullable member and its constant match
                         // in comparisons; for "42" on int? this yields a boxed 42 typed int?.

@@ -95,8 +95,8 @@ namespace DynamicLambda
             // The first grouping field must be an int property of T; Grouping must hold at least
             // one entry or indexing throws.
             var paramExpr = Expression.Parameter(typeof(T), "m");
-            var expr2 = Expression.Property(paramExpr, queryContext.Grouping[0].field);
-            var selectexpr = Expression.Lambda<Func<T, int>>(expr2, new[] { paramExpr });
+            var memberExpression = Expression.Property(paramExpr, queryContext.Grouping[0].field);
+            var selectexpr = Expression.Lambda<Func<T, int>>(memberExpression, new[] { paramExpr });
             var resultSet = t.Select(selectexpr).Distinct().AsQueryable();
 
             // Total counts every distinct value before paging, so it stays the full size while
