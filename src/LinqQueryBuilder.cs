@@ -42,7 +42,6 @@ namespace DynamicLambda
                 ParameterExpression param;
                 Expression<Func<T, bool>> baseExpression;
                 CreateFilterParameters(criteriaContextList, type, out param, out baseExpression);
-                var lambda = Expression.Lambda(baseExpression, param);
                 source = source.AsExpandable().Where(baseExpression);
             }
 
@@ -68,7 +67,6 @@ namespace DynamicLambda
                 ParameterExpression param;
                 Expression<Func<T, bool>> baseExpression;
                 CreateFilterParameters(criteriaSetContext, type, out param, out baseExpression, fn);
-                var lambda = Expression.Lambda(baseExpression, param);
                 source = source.AsExpandable().Where(baseExpression);
             }
 
@@ -109,7 +107,6 @@ namespace DynamicLambda
                 ParameterExpression param;
                 Expression<Func<T, bool>> baseExpression;
                 CreateFilterParameters(criteriaSetContextList, type, out param, out baseExpression, fn);
-                var lambda = Expression.Lambda(baseExpression, param);
                 // AsExpandable lets LinqKit inline the Invoke nodes that And and Or leave in the
                 // predicate, which many providers cannot translate.
                 source = source.AsExpandable().Where(baseExpression);
@@ -130,7 +127,6 @@ namespace DynamicLambda
                 ParameterExpression param;
                 Expression<Func<T, bool>> baseExpression;
                 CreateFilterParameters(criteriaContextList, type, out param, out baseExpression);
-                var lambda = Expression.Lambda(baseExpression, param);
                 source = source.AsExpandable().Where(baseExpression);
             }
             return source;
@@ -158,14 +154,11 @@ namespace DynamicLambda
 
             if (groupingContextList != null && groupingContextList.Count > 0)
             {
-                var constant = Expression.Constant(source);
                 PropertyInfo property = typeof(T).GetProperty(groupingContextList[0].field);
 
                 var paramterExpr = Expression.Parameter(typeof(T), "m");
                 var memberExpression = Expression.Property(paramterExpr, property);
                 Expression<Func<T, object>> selector = Expression.Lambda<Func<T, object>>(Expression.Convert(memberExpression, typeof(object)), paramterExpr);
-
-                var lambda = Expression.Lambda(memberExpression, paramterExpr);
 
                 var methodCall = Expression.Call(typeof(Queryable), "GroupBy",
                     new Type[] { source.ElementType, typeof(object) },
@@ -327,9 +320,7 @@ namespace DynamicLambda
                 foreach (var criteria in criteriaSet.CriteriaContextList)
                 {
                     Expression<Func<T, bool>> ex = null;
-                    var value = criteria.value;
                     var field = criteria.field;
-                    var constant = Expression.Constant(value);
 
                     PropertyInfo property = type.GetProperty(field);
                     // Fields missing from T go to fn, which lets a caller filter on computed or
@@ -546,16 +537,11 @@ namespace DynamicLambda
         {
             var provider = query.Provider;
 
-            var providerType = provider.GetType();
-
             var type = typeof(TResult);
             var param = Expression.Parameter(type, "m");
             var memberExpression = Expression.PropertyOrField(param, columnName);
 
             Expression<Func<TResult, TValue>> groupByExpression = Expression.Lambda<Func<TResult, TValue>>(memberExpression, param);
-
-
-            var memberGrouping = Expression.Property(param, columnName);
 
             var _paramType = new Type[] { typeof(TResult), typeof(TValue) };
             var _queryExpression = Expression.Call(typeof(Queryable), "GroupBy", _paramType, query.Expression, groupByExpression);

@@ -49,11 +49,6 @@ namespace DynamicLambda
                 t = LinqQueryBuilder.ApplyFilter<T>(t, queryContext.Criteria);
             }
 
-            if (queryContext.Grouping != null)
-            {
-                var c = queryContext.Grouping.Count();
-            }
-
             if (queryContext.Sorting != null && queryContext.Sorting.Count() > 0)
             {
                 t = LinqQueryBuilder.ApplyOrderBy<T>(t, queryContext.Sorting);
@@ -97,7 +92,7 @@ namespace DynamicLambda
             var paramExpr = Expression.Parameter(typeof(T), "m");
             var memberExpression = Expression.Property(paramExpr, queryContext.Grouping[0].field);
             var selectexpr = Expression.Lambda<Func<T, int>>(memberExpression, new[] { paramExpr });
-            var resultSet = t.Select(selectexpr).Distinct().AsQueryable();
+            var resultSet = t.Select(selectexpr).Distinct();
 
             // Total counts every distinct value before paging, so it stays the full size while
             // Rows is only the page.
