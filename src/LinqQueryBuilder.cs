@@ -77,7 +77,7 @@ namespace DynamicLambda
         }
         #endregion
 
-        #region query.Skip().Take()
+        #region query.Where()
         /// <summary>
         /// Filters with Where; all conditions are joined with And whatever their JoinType.
         /// </summary>
@@ -528,7 +528,7 @@ namespace DynamicLambda
 
         #endregion
 
-        #region Work In Progress
+        #region addGroupBy / DynamicGroupBy
 
         /// <summary>
         /// Groups the query by the named column; TValue must match the column's type.
